@@ -51,10 +51,7 @@ public class Stance_AbilityBurst : Stance_Busy
             return;
         }
 
-        shotsLeft--;
-
-        // Ending on zero counts the constructor's shot, so the stance fires totalShots - 1 times
-        // in all.
+        // Ending once no shots are left, the constructor's shot included, fires totalShots in all.
         if (shotsLeft <= 0)
         {
             Expire();
@@ -62,6 +59,7 @@ public class Stance_AbilityBurst : Stance_Busy
             return;
         }
 
+        shotsLeft--;
         ticksUntilNextShot = ticksPerShot;
         ability.ShootProjectiles(targets);
     }
