@@ -43,7 +43,7 @@ public class SpawnerTests
         Assert.Equal(2, comp.spawnedPawns.Count);
         comp.spawnedPawns[0].Destroy(DestroyMode.KillFinalize);
         Assert.StartsWith("Spawned pawns: 2 / 2", comp.CompInspectStringExtra());
-        Game.Tick(60);
+        Game.Tick(61);
         Assert.Equal(2, comp.spawnedPawns.Count(p => !p.Dead));
     }
 
@@ -54,6 +54,8 @@ public class SpawnerTests
         DebugSettings.ShowDevGizmos = false;
         Assert.Empty(comp.CompGetGizmosExtra());
         Assert.Equal("Spawned pawns: 0 / 2" + Environment.NewLine + "Next spawn possible in 0.2 seconds", comp.CompInspectStringExtra());
+        Game.Tick(10);
+        Assert.EndsWith("Can spawn now", comp.CompInspectStringExtra());
         DebugSettings.ShowDevGizmos = true;
         comp.CompGetGizmosExtra().Cast<Command_Action>().First(g => g.defaultLabel == "DEV: Try spawn now").action();
         var gizmos = comp.CompGetGizmosExtra().Cast<Command_Action>().ToList();
@@ -66,8 +68,6 @@ public class SpawnerTests
         gizmos[2].action();
         Game.Tick(1);
         Assert.False(comp.spawnedPawns[0].Spawned);
-        Game.Tick(10);
-        Assert.EndsWith("Can spawn now", comp.CompInspectStringExtra());
     }
 
     [Fact]

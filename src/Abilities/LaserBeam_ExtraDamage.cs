@@ -22,7 +22,7 @@ public class LaserBeam_ExtraDamage : LaserBeam
         if (extraProps.explosionEffect != null)
         {
             Effecter eff2 = extraProps.explosionEffect.Spawn();
-            eff2.Trigger(new TargetInfo(explosionCenter, Map, false), new TargetInfo(explosionCenter, Map, false));
+            eff2.Trigger(new TargetInfo(explosionCenter, map, false), new TargetInfo(explosionCenter, map, false));
             eff2.Cleanup();
         }
 
