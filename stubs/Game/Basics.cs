@@ -13,7 +13,6 @@ namespace Verse
         public int x, y, z;
         public IntVec3(int x, int y, int z) { this.x = x; this.y = y; this.z = z; }
         public static IntVec3 Invalid => new(-1000, -1000, -1000);
-        public bool IsValid => y >= 0;
         public static IntVec3 operator +(IntVec3 a, IntVec3 b) => new(a.x + b.x, a.y + b.y, a.z + b.z);
         public static IntVec3 operator -(IntVec3 a, IntVec3 b) => new(a.x - b.x, a.y - b.y, a.z - b.z);
         public static bool operator ==(IntVec3 a, IntVec3 b) => a.x == b.x && a.y == b.y && a.z == b.z;

@@ -235,7 +235,6 @@ namespace Verse
     {
         public VerbProperties verbProps;
         public Thing caster;
-        public Pawn CasterPawn => caster as Pawn;
         public virtual bool Available() => caster is not Pawn { Dead: true };
     }
 }

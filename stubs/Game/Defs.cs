@@ -10,7 +10,6 @@ namespace Verse
     {
         public string defName, label, description;
         public List<DefModExtension> modExtensions;
-        public string LabelCap => (label ?? defName).CapitalizeFirst();
         public T GetModExtension<T>() where T : DefModExtension => modExtensions?.OfType<T>().FirstOrDefault();
 
         public virtual IEnumerable<string> ConfigErrors()

@@ -27,17 +27,9 @@ namespace Verse
         }
     }
 
-    public class ModContentPack(string rootDir, string packageId, string name)
-    {
-        public string RootDir => rootDir;
-        public string PackageId => packageId;
-        public string Name => name;
-    }
+    public class ModContentPack(string rootDir, string packageId, string name);
 
-    public abstract class Mod(ModContentPack content)
-    {
-        public ModContentPack Content => content;
-    }
+    public abstract class Mod(ModContentPack content);
 
     // The game's part in loading a mod: activate it, create its Mod classes, read its defs and texts, bind DefOfs, check the defs.
     public static class ModLoader

@@ -115,7 +115,6 @@ namespace Verse
     {
         public Hediff parent;
         public HediffCompProperties props;
-        public Pawn Pawn => parent.pawn;
         public virtual void CompPostTick(ref float severityAdjustment) { }
     }
 
@@ -136,7 +135,6 @@ namespace Verse
     public abstract class Stance : IExposable
     {
         public Pawn_StanceTracker stanceTracker;
-        public Pawn Pawn => stanceTracker.pawn;
         public virtual void StanceTick() { }
         public virtual void ExposeData() { }
     }

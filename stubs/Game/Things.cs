@@ -27,7 +27,6 @@ namespace Verse
         public Map MapHeld => map;
         public virtual Vector3 DrawPos => position.ToVector3Shifted();
         public virtual string LabelShort => def.label ?? def.defName;
-        public string LabelCap => LabelShort.CapitalizeFirst();
         public string LabelShortCap => LabelShort.CapitalizeFirst();
         public string ThingID => def.defName + thingIDNumber;
         public override string ToString() => ThingID;

@@ -1,6 +1,5 @@
 // Stand-in for MVCF (multiple verbs per pawn): a verb manager for each pawn, the managed verb slot of a verb, and the feature flags.
 using System.Collections.Generic;
-using System.Linq;
 using System.Runtime.CompilerServices;
 using MVCF.Comps;
 using MVCF.Utilities;
@@ -25,7 +24,6 @@ namespace MVCF
     {
         public Verb Verb;
         public AdditionalVerbProps Props;
-        public VerbSource Source;
 
         public virtual void Initialize(Verb verb, AdditionalVerbProps props, bool fromLoad, IEnumerable<VerbCompProperties> additionalComps)
         {
@@ -44,7 +42,6 @@ namespace MVCF
     public class VerbManager
     {
         public readonly List<ManagedVerb> ManagedVerbs = new();
-        public IEnumerable<ManagedVerb> AvailableVerbs => ManagedVerbs.Where(v => v.Available());
 
         public void AddVerb(Verb verb, VerbSource source)
         {
@@ -54,7 +51,6 @@ namespace MVCF
                 managed = new ManagedVerb();
                 managed.Initialize(verb, null, false, null);
             }
-            managed.Source = source;
             ManagedVerbs.Add(managed);
         }
     }
