@@ -22,7 +22,7 @@ public static class Game
         Rand.Seed = 1;
         ModLoader.LoadMod(root, typeof(ScaledWorldMod).Assembly, Path.Combine(root, "tests", "Defs"));
         LoadErrors = Log.Errors.ToList();
-        Enemy.SetHostileTo(Faction.OfPlayer, true);
+        Enemy.SetHostileTo(Faction.OfPlayer);
     }
 
     public static T Def<T>(string defName) where T : Def => DefDatabase<T>.GetNamedSilentFail(defName) ?? throw new ArgumentException(defName);

@@ -13,7 +13,6 @@ namespace Verse
     {
         public DamageDef Def => def;
         public float Amount => amount;
-        public Thing Instigator => instigator;
     }
 
     public class DamageWorker

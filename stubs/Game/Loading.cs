@@ -205,7 +205,7 @@ namespace Verse
     // Saves into and loads from a dictionary in memory; references are kept as the objects themselves.
     public static class Scribe
     {
-        public static LoadSaveMode mode;
+        static LoadSaveMode mode;
         internal static Dictionary<string, object> node;
 
         public static Dictionary<string, object> Save(Action exposeData) => Run(LoadSaveMode.Saving, new Dictionary<string, object>(), exposeData);

@@ -203,7 +203,6 @@ namespace Verse.AI
     public class MentalStateHandler(Pawn pawn)
     {
         public MentalState CurState;
-        public MentalStateDef CurStateDef => CurState?.def;
 
         public bool TryStartMentalState(MentalStateDef def)
         {
@@ -268,10 +267,10 @@ namespace RimWorld
         readonly HashSet<Faction> hostile = new();
         public bool HostileTo(Faction other) => other != null && hostile.Contains(other);
 
-        public void SetHostileTo(Faction other, bool value)
+        public void SetHostileTo(Faction other)
         {
-            if (value) { hostile.Add(other); other.hostile.Add(this); }
-            else { hostile.Remove(other); other.hostile.Remove(this); }
+            hostile.Add(other);
+            other.hostile.Add(this);
         }
 
         public override string ToString() => name;

@@ -18,8 +18,6 @@ namespace UnityEngine
             float length = delta.magnitude;
             return length <= maxDistance ? to : from + delta * (maxDistance / length);
         }
-
-        public override string ToString() => $"({x:0.##}, {y:0.##}, {z:0.##})";
     }
 
     public struct Quaternion
