@@ -38,7 +38,7 @@ public class Ability_CreateSmoke_Animal : VFECore.Abilities.Ability
         // The explosion is centred on the caster and spreads the configured gas over the scaled
         // range.
         GenExplosion.DoExplosion(CasterPawn.Position, CasterPawn.MapHeld, GetRangeForPawn(), DamageDefOf.Smoke, null, -1, -1, Projectile_Explosive_ExtraDamage.noSound, null, null, null,
-            gas.gasDef);
+            gas.gasDef, 1f);
     }
 
     public override float GetRangeForPawn()

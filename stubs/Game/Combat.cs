@@ -116,7 +116,7 @@ namespace Verse
                         thing.TakeDamage(new DamageInfo(damType, damAmount, armorPenetration, -1f, instigator));
             if (postExplosionSpawnThingDef?.gas != null)
             {
-                foreach (var cell in cells.Where(c => c.GetGas(map) == null))
+                foreach (var cell in cells.Where(c => c.GetGas(map) == null && Rand.Chance(postExplosionSpawnChance)))
                     GenSpawn.Spawn(postExplosionSpawnThingDef, cell, map);
             }
             else if (postExplosionSpawnThingDef != null && Rand.Chance(postExplosionSpawnChance))
