@@ -31,6 +31,7 @@ public class PatchTests
         var shooter = Game.Spawn<Pawn>("TestAnimal", map, 2, 5);
         var target = Game.Spawn<Pawn>("TestAnimal", map, 10, 5);
         for (int i = 0; i < gases.Length; i++) Game.Spawn<Thing>(gases[i], map, 4 + 2 * i, 5);
+        Game.Spawn<Thing>("GasPenalty", map, 0, 0); // off the line, in the enumerator's default cell
         var report = ShotReport.HitReportFor(shooter, null, target);
         Assert.Equal(factor, report.factorFromCoveringGas);
         Assert.Equal((1f - 0.08f) * factor, report.TotalEstimatedHitChance, 4);

@@ -65,13 +65,20 @@ namespace ScaledWorld.Patches
                 }
                 else if (jumpToNext != null && ci.opcode == OpCodes.Callvirt && ci.operand is MethodInfo mi && mi == MoveNextMethod)
                 {
-                    // newLabel marks the reload of the enumerator emitted below, so every early
-                    // exit still reaches the original MoveNext with the enumerator on the stack.
+                    // newLabel marks the end of the check emitted below, so every early exit
+                    // still reaches the loop's branch with MoveNext's result on the stack.
                     Label newLabel = generator.DefineLabel();
                     int gasLoc = generator.DeclareLocal(typeof(Gas)).LocalIndex;
                     int extensionLoc = generator.DeclareLocal(typeof(ExtraGasData)).LocalIndex;
 
+                    // if (enumerator.MoveNext()) checks the cell it moved to, never the default
+                    // Current before the first move.
+                    yield return ci;
+                    yield return new CodeInstruction(OpCodes.Dup);
+                    yield return new CodeInstruction(OpCodes.Brfalse_S, newLabel);
+
                     // Gas gas = targetA.Map.GetGas(enumerator.Current);
+                    yield return new CodeInstruction(OpCodes.Ldloc_3);
                     yield return new CodeInstruction(OpCodes.Callvirt, currentGetter);
                     // Argument 0 is assumed to be the thing whose Map is used for the gas lookup.
                     yield return new CodeInstruction(OpCodes.Ldarg_0);
@@ -108,12 +115,12 @@ namespace ScaledWorld.Patches
                     yield return new CodeInstruction(OpCodes.Ldfld, gasDataAccuracyPenaltyField);
                     yield return new CodeInstruction(OpCodes.Stfld, factorFromCoveringGasField);
 
-                    // enumerator.Current
-                    var last = new CodeInstruction(OpCodes.Ldloc_3);
+                    var last = new CodeInstruction(OpCodes.Nop);
                     last.labels.Add(newLabel);
                     yield return last;
 
                     finished = true;
+                    continue;
                 }
                 yield return ci;
             }
