@@ -40,8 +40,10 @@ public class Projectile_BreathAttack : ExpandableProjectile
                 }
             }
         }
-        catch
+        catch (System.Exception e)
         {
+            customImpact = false;
+            Log.Error($"{this} failed to affect things at {pos}: {e}");
         }
     }
 
