@@ -18,7 +18,7 @@ namespace ScaledWorld.DamageWorkers
         }
 
         /// <summary>
-        /// Not used by the code shown here.
+        /// Held while cellsToAffect is set, so only one explosion at a time uses this shared worker.
         /// </summary>
         public object lockObject = new object();
     }
