@@ -17,13 +17,12 @@ namespace ScaledWorld.DefModExtensions
             {
                 yield return err;
             }
-            var invalid = accuracyPenalty;
-            if (invalid > 1f)
+            if (accuracyPenalty > 1f)
             {
                 accuracyPenalty = 1f;
                 yield return "accuracyPenalty can't be bigger than 1";
             }
-            else if (invalid < 0f)
+            else if (accuracyPenalty < 0f)
             {
                 accuracyPenalty = 0f;
                 yield return "accuracyPenalty can't be smaller than 0";
