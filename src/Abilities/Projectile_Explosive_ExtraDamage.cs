@@ -20,7 +20,6 @@ public class Projectile_Explosive_ExtraDamage : Projectile_Explosive
         var map = Map;
         base.Explode();
 
-        extraProps = def.projectile;
         foreach (var extraDamage in def.projectile.extraDamages)
         {
             if (Rand.Chance(extraDamage.chance))
