@@ -21,9 +21,9 @@ public class LaserBeam_ExtraDamage : LaserBeam
 
         if (extraProps.explosionEffect != null)
         {
-            Effecter eff2 = extraProps.explosionEffect.Spawn();
-            eff2.Trigger(new TargetInfo(explosionCenter, map, false), new TargetInfo(explosionCenter, map, false));
-            eff2.Cleanup();
+            Effecter effecter = extraProps.explosionEffect.Spawn();
+            effecter.Trigger(new TargetInfo(explosionCenter, map, false), new TargetInfo(explosionCenter, map, false));
+            effecter.Cleanup();
         }
 
         GenExplosion.DoExplosion(explosionCenter, map, extraProps.explosionRadius, extraProps.damageDef,

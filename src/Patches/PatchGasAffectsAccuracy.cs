@@ -15,7 +15,7 @@ namespace ScaledWorld.Patches
     {
         public static IEnumerable<CodeInstruction> Transpiler(IEnumerable<CodeInstruction> instr, ILGenerator generator)
         {
-            var MoveNextMethod = AccessTools.Method(typeof(IEnumerator), nameof(IEnumerator.MoveNext));
+            var moveNextMethod = AccessTools.Method(typeof(IEnumerator), nameof(IEnumerator.MoveNext));
             var currentGetter = AccessTools.PropertyGetter(typeof(IEnumerator<IntVec3>), nameof(IEnumerator<IntVec3>.Current));
             var mapGetter = AccessTools.PropertyGetter(typeof(Thing), nameof(Thing.Map));
             var getGasMethod = AccessTools.Method(typeof(GridsUtility), nameof(GridsUtility.GetGas));
@@ -63,7 +63,7 @@ namespace ScaledWorld.Patches
                     // stronger custom penalty set earlier is not overwritten.
                     yield return new CodeInstruction(OpCodes.Ble_Un_S, targetLabel.Value);
                 }
-                else if (jumpToNext != null && ci.opcode == OpCodes.Callvirt && ci.operand is MethodInfo mi && mi == MoveNextMethod)
+                else if (jumpToNext != null && ci.opcode == OpCodes.Callvirt && ci.operand is MethodInfo mi && mi == moveNextMethod)
                 {
                     // newLabel marks the end of the check emitted below, so every early exit
                     // still reaches the loop's branch with MoveNext's result on the stack.
