@@ -53,21 +53,21 @@ public class CompProperties_FriendlyPawnSpawner : CompProperties
             yield return $"{nameof(possiblePawns)} is empty";
         }
 
-        List<PawnKindDef> tempForRemove = null!;
-        // Removal is deferred to after the loop because the dictionary cannot change while it is
+        List<PawnKindDef> pawnsToClamp = null;
+        // Clamping is deferred to after the loop because the dictionary cannot change while it is
         // being enumerated.
         foreach (var (pawn, weight) in possiblePawns)
         {
             if (weight <= 0)
             {
                 yield return $"{pawn} from {nameof(possiblePawns)} has weight of {weight}, it must be bigger than 0";
-                tempForRemove ??= new List<PawnKindDef>();
-                tempForRemove.Add(pawn);
+                pawnsToClamp ??= new List<PawnKindDef>();
+                pawnsToClamp.Add(pawn);
             }
         }
-        if (tempForRemove != null)
+        if (pawnsToClamp != null)
         {
-            foreach (var pawn in tempForRemove)
+            foreach (var pawn in pawnsToClamp)
             {
                 // Bad weights are clamped to the smallest positive float rather than removed, so
                 // the kind stays listed but is almost never picked.
