@@ -6,7 +6,7 @@ using System.Collections.Generic;
 namespace ScaledWorld.Abilities;
 
 // Based on the approach VE Framework takes for multiple shots.
-// However, if we run more than one at a time, they might fire at the wrong target or
+// However, if we run more than one at a time, they might fire at the wrong target
 // or have all their shots at maximum rate. This will only run one at a time, as VEF does.
 public class Ability_ShootBurstProjectile_Animal : Ability
 {
