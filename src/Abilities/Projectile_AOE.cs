@@ -26,8 +26,7 @@ public class Projectile_AOE : Projectile_BreathAttack
         // current radius.
         if (Find.TickManager.TicksGame % def.tickDamageRate == 0)
         {
-            var target = StartingPosition;
-            foreach (var cell in GetAffectedCells(target, currentRadius, Map))
+            foreach (var cell in GetAffectedCells(StartingPosition, currentRadius, Map))
             {
                 DoDamage(cell);
             }
