@@ -81,9 +81,9 @@ namespace ScaledWorld.Comps
                         action = () =>
                         {
                             Find.Selector.ClearSelection();
-                            foreach (Pawn current in spawnedPawns)
+                            foreach (Pawn pawn in spawnedPawns)
                             {
-                                Find.Selector.Select(current);
+                                Find.Selector.Select(pawn);
                             }
                         }
                     };
@@ -154,8 +154,7 @@ namespace ScaledWorld.Comps
             // Must follow spawning; the mental state is what drives the pawn to attack.
             pawn.mindState.mentalStateHandler.TryStartMentalState(ScaledWorldDefOf.SW_FriendlyManhunter);
 
-            var sound = Props.spawnSound;
-            sound?.PlayOneShot(parent);
+            Props.spawnSound?.PlayOneShot(parent);
         }
 
         /// <summary>
