@@ -45,13 +45,13 @@ namespace ScaledWorld
             }
             // Features is an instance object; the flag is looked up on its runtime type, not on
             // the declared field type.
-            featuresField = AccessTools.DeclaredField(featuresStaticObj.GetType(), "RangedAnimals");
-            if (featuresField == null || featuresField.FieldType != typeof(bool))
+            var rangedAnimalsField = AccessTools.DeclaredField(featuresStaticObj.GetType(), "RangedAnimals");
+            if (rangedAnimalsField == null || rangedAnimalsField.FieldType != typeof(bool))
             {
                 return;
             }
 
-            featuresField.SetValue(featuresStaticObj, true);
+            rangedAnimalsField.SetValue(featuresStaticObj, true);
         }
 
         static ScaledWorldMod()
